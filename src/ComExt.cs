@@ -82,12 +82,12 @@ namespace SuperWx
             }
         }
         /// <summary>
-        /// Empty inner text is reported as false with result "", so callers can tell it apart from
-        /// real content.
+        /// A missing node or empty inner text is reported as false with result "", so callers can
+        /// tell it apart from real content.
         /// </summary>
         public static bool TryGetInnerText(this XmlElement element, string node, out string result)
         {
-            var data = element.SelectSingleNode(node).InnerText;
+            var data = element.SelectSingleNode(node)?.InnerText;
             if (string.IsNullOrEmpty(data))
             {
                 result = "";
@@ -100,11 +100,12 @@ namespace SuperWx
             }
         }
         /// <summary>
-        /// Empty text gives 0 and false; otherwise the result is whatever int.TryParse yields.
+        /// A missing node or empty text gives 0 and false; otherwise the result is whatever
+        /// int.TryParse yields.
         /// </summary>
         public static bool TryGetInnerTextInt(this XmlElement element, string node, out int result)
         {
-            var data = element.SelectSingleNode(node).InnerText;
+            var data = element.SelectSingleNode(node)?.InnerText;
             if (string.IsNullOrEmpty(data))
             {
                 result = 0;
@@ -285,7 +286,7 @@ namespace SuperWx
             // the last. For example, 300 gives 0xAC, 0x02 (172, 2). Values below 128 give a single
             // byte.
             var test = new List<byte>();
-            while (dw >= 0x80)
+            while ((uint)dw >= 0x80)
             {
                 test.Add((byte)(0x80 + ((uint)dw & 0x7F)));
                 dw = (int)((uint)dw >> 7);
@@ -331,10 +332,10 @@ namespace SuperWx
         public static byte[] Varints(this short dw)
         {
             var test = new List<byte>();
-            while (dw >= 0x80)
+            while ((ushort)dw >= 0x80)
             {
                 test.Add((byte)(0x80 + ((ushort)dw & 0x7F)));
-                dw = (short)((uint)dw >> 7);
+                dw = (short)((ushort)dw >> 7);
             }
             test.Add((byte)dw);
             return test.ToArray();
@@ -347,7 +348,7 @@ namespace SuperWx
             // Same layout for 64-bit values. The shift runs on ulong so no sign bits are shifted
             // in.
             var test = new List<byte>();
-            while (dw >= 0x80)
+            while ((ulong)dw >= 0x80)
             {
                 test.Add((byte)(0x80 + ((ulong)dw & 0x7F)));
                 dw = ((long)((ulong)dw >> 7));
@@ -773,8 +774,8 @@ namespace SuperWx
         {
             var data = o.Task;
             // Whichever task finishes first decides the outcome. A result that arrives before the
-            // delay is returned as is.
-            if (await Task.WhenAny(data, Task.Delay(timeout)) == data)
+            // delay is returned as is. A cancelled token ends the wait as a time-out does.
+            if (await Task.WhenAny(data, Task.Delay(timeout, cancellationToken)) == data)
             {
                 return await data;
             }
@@ -782,7 +783,7 @@ namespace SuperWx
             pbPackage.weixin.Tls.SeqDic.TryRemove(pbPackage.Seq, out var t);
             // Faults the completion source so that any other awaiter of the same task also sees
             // the timeout.
-            o.SetException(new Exception($"{pbPackage.weixin.UserLogin.OriginalId},{pbPackage.RequestTypeInfo.Url}出现了5秒超时"));
+            o.TrySetException(new Exception($"{pbPackage.weixin.UserLogin.OriginalId},{pbPackage.RequestTypeInfo.Url}出现了5秒超时"));
             throw new Exception($"{pbPackage.weixin.UserLogin.OriginalId},{pbPackage.RequestTypeInfo.Url}出现了5秒超时");
         }
 

@@ -30,9 +30,11 @@ public class ComExtTests
 
         Assert.True(element.TryGetInnerText("t", out text) && text == "a");
         Assert.False(element.TryGetInnerText("e", out text) || text != "");
+        Assert.False(element.TryGetInnerText("none", out text) || text != "");
         Assert.True(element.TryGetInnerTextInt("n", out var number) && number == 7);
         Assert.False(element.TryGetInnerTextInt("e", out number));
         Assert.False(element.TryGetInnerTextInt("t", out number));
+        Assert.False(element.TryGetInnerTextInt("none", out number) || number != 0);
     }
 
     [Fact]
