@@ -148,16 +148,16 @@ namespace SuperWx
         /// <summary>
         /// CRC32 校验
         /// </summary>
-        public static uint Crc32(this byte[] date)
+        public static uint Crc32(this byte[] data)
         {
-            return Zlib.Crc32(date);
+            return Zlib.Crc32(data);
         }
         /// <summary>
         /// CRC32 校验 (UTF8)
         /// </summary>
-        public static uint Crc32(this string date)
+        public static uint Crc32(this string data)
         {
-            return Zlib.Crc32(date.UTF8Bytes());
+            return Zlib.Crc32(data.UTF8Bytes());
         }
         /// <summary>
         /// sha256 二进制
@@ -285,14 +285,14 @@ namespace SuperWx
             // Writes 7 bits per byte, low group first, and sets the high bit on every byte except
             // the last. For example, 300 gives 0xAC, 0x02 (172, 2). Values below 128 give a single
             // byte.
-            var test = new List<byte>();
+            var bytes = new List<byte>();
             while ((uint)dw >= 0x80)
             {
-                test.Add((byte)(0x80 + ((uint)dw & 0x7F)));
+                bytes.Add((byte)(0x80 + ((uint)dw & 0x7F)));
                 dw = (int)((uint)dw >> 7);
             }
-            test.Add((byte)dw);
-            return test.ToArray();
+            bytes.Add((byte)dw);
+            return bytes.ToArray();
         }
         /// <summary>
         /// 32 变长编码
@@ -308,14 +308,14 @@ namespace SuperWx
         public static byte[] Varints(this uint dw)
         {
             // Same layout as the int version. uint.MaxValue takes 5 bytes.
-            var test = new List<byte>();
+            var bytes = new List<byte>();
             while (dw >= 0x80)
             {
-                test.Add((byte)(0x80 + (dw & 0x7F)));
+                bytes.Add((byte)(0x80 + (dw & 0x7F)));
                 dw = (dw >> 7);
             }
-            test.Add((byte)dw);
-            return test.ToArray();
+            bytes.Add((byte)dw);
+            return bytes.ToArray();
         }
 
         /// <summary>
@@ -331,14 +331,14 @@ namespace SuperWx
         /// </summary>
         public static byte[] Varints(this short dw)
         {
-            var test = new List<byte>();
+            var bytes = new List<byte>();
             while ((ushort)dw >= 0x80)
             {
-                test.Add((byte)(0x80 + ((ushort)dw & 0x7F)));
+                bytes.Add((byte)(0x80 + ((ushort)dw & 0x7F)));
                 dw = (short)((ushort)dw >> 7);
             }
-            test.Add((byte)dw);
-            return test.ToArray();
+            bytes.Add((byte)dw);
+            return bytes.ToArray();
         }
         
         /// 32 变长编码
@@ -347,14 +347,14 @@ namespace SuperWx
         {
             // Same layout for 64-bit values. The shift runs on ulong so no sign bits are shifted
             // in.
-            var test = new List<byte>();
+            var bytes = new List<byte>();
             while ((ulong)dw >= 0x80)
             {
-                test.Add((byte)(0x80 + ((ulong)dw & 0x7F)));
+                bytes.Add((byte)(0x80 + ((ulong)dw & 0x7F)));
                 dw = ((long)((ulong)dw >> 7));
             }
-            test.Add((byte)dw);
-            return test.ToArray();
+            bytes.Add((byte)dw);
+            return bytes.ToArray();
         }
 
 
