@@ -240,9 +240,7 @@ namespace SuperWx
         public static uint Ror(this uint s, uint c)
         {
             long t = s;
-            long temp1 = t >> (int)c;
-            long temp2 = (t << (32 - (int)c));
-            return (uint)(temp1 | temp2);
+            return (uint)((t >> (int)c) | (t << (32 - (int)c)));
         }
         /// <summary>
         /// 二进制 MD5
@@ -312,7 +310,7 @@ namespace SuperWx
             while (dw >= 0x80)
             {
                 bytes.Add((byte)(0x80 + (dw & 0x7F)));
-                dw = (dw >> 7);
+                dw >>= 7;
             }
             bytes.Add((byte)dw);
             return bytes.ToArray();
@@ -351,7 +349,7 @@ namespace SuperWx
             while ((ulong)dw >= 0x80)
             {
                 bytes.Add((byte)(0x80 + ((ulong)dw & 0x7F)));
-                dw = ((long)((ulong)dw >> 7));
+                dw = (long)((ulong)dw >> 7);
             }
             bytes.Add((byte)dw);
             return bytes.ToArray();
@@ -390,13 +388,13 @@ namespace SuperWx
             var value = 0;
             var shift = 0;
             reader.TryRead(out byte b);
-            while ((b & 0xFF) >= 128)
+            while (b >= 128)
             {
                 value += (b & 127) << shift;
                 shift += 7;
                 reader.TryRead(out b);
             }
-            value += (b) << shift;
+            value += b << shift;
             return value;
         }
 
@@ -482,21 +480,21 @@ namespace SuperWx
         /// </summary>
         public static byte[] LittleEndian(this ushort dw)
         {
-            return BitConverter.GetBytes((short)dw);
+            return BitConverter.GetBytes(dw);
         }
         /// <summary>
         /// 小头序字节数组
         /// </summary>
         public static byte[] LittleEndian(this uint dw)
         {
-            return BitConverter.GetBytes((int)dw);
+            return BitConverter.GetBytes(dw);
         }
         /// <summary>
         /// 小头序字节数组
         /// </summary>
         public static byte[] LittleEndian(this ulong dw)
         {
-            return BitConverter.GetBytes((long)dw);
+            return BitConverter.GetBytes(dw);
         }
 
 
@@ -639,7 +637,7 @@ namespace SuperWx
             byte[] buffer = new byte[2048];
             // Copies until Read returns 0. Only count bytes are written each pass, so a short
             // final read is handled.
-            while ((count = source.Read(buffer, 0, 2048)) > 0)
+            while ((count = source.Read(buffer, 0, buffer.Length)) > 0)
             {
                 target.Write(buffer, 0, count);
             }
@@ -780,7 +778,7 @@ namespace SuperWx
                 return await data;
             }
             // Removing the sequence entry means a late reply no longer finds this pending request.
-            pbPackage.weixin.Tls.SeqDic.TryRemove(pbPackage.Seq, out var t);
+            pbPackage.weixin.Tls.SeqDic.TryRemove(pbPackage.Seq, out _);
             // Faults the completion source so that any other awaiter of the same task also sees
             // the timeout.
             o.TrySetException(new Exception($"{pbPackage.weixin.UserLogin.OriginalId},{pbPackage.RequestTypeInfo.Url}出现了5秒超时"));
